@@ -43,7 +43,7 @@ namespace TorvaRix
             // RunStatus 4 or more blocks file configuration; anything below 4 allows it.
             get { if (RunStatus >= 4) return false; else return true; }
         }
-        public IDevice UsbDevice { get; set; }
+        public Device.Net.IDevice UsbDevice { get; set; }
         public string USB_UniqueID { get; set; }
         public IBaseData Data { get; set; }
         /// <summary>
