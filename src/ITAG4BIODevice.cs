@@ -277,9 +277,10 @@ namespace TorvaRix
         {
             try
             {
-                // A fresh AllData drops every cached reply, so later getters read the device
-                // again; SendDataAllData is kept.
+                // A fresh AllData and SendDataAllData drop every cached reply and the record of
+                // sent requests, so later getters read the device again.
                 AllData = new SortedList<string, string>();
+                SendDataAllData = new SortedList<string, string>();
                 ReadDone = false;
                 // The data object reads its fields back through this device's getters.
                 Data = new ITAG4BIOData(this);
@@ -308,11 +309,14 @@ namespace TorvaRix
             string key = PDFCmd.ConfigurationResponse;
             try
             {
-                // Only waits for a reply under the ConfigurationResponse key, polling every 100 ms
-                // for about 10 seconds; no request is sent here.
+                // Sends the configuration request, then waits for a reply under the
+                // ConfigurationResponse key, polling every 100 ms for about 10 seconds.
                 if (!AllData.ContainsKey(key))
                 {
                     string Payload = Utils.IntToHexString(0, 32);
+                    Payload = DordaRelHelper.AddFCS(Payload);
+                    var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ConfigurationRequest + Payload + "AA")).Result;
+                    DataRecieved_Parse(rs.Data);
                     int times = 100;
                     while (times-- > 0)
                     {
@@ -523,6 +527,7 @@ namespace TorvaRix
                     ReceiveAllData = new SortedList<string, string>();
                     _WriteRowDataAllData = new SortedList<string, string>();
                     AllData = new SortedList<string, string>();
+                    SendDataAllData = new SortedList<string, string>();
                     return 1;
                 }
                 else
@@ -670,9 +675,9 @@ namespace TorvaRix
             return GetTempValue(TemperatureNum,Length,false);
         }
         /// <summary>
-        /// Returns the cached record block for this record number and length, or queues a read
-        /// request for it in SendDataAllData; with isload it then waits up to 100000 polls of 1 ms
-        /// for the reply.
+        /// Returns the cached record block for this record number and length, or sends a read
+        /// request for it and records it in SendDataAllData; with isload it then waits up to 100000
+        /// polls of 1 ms for the reply.
         /// </summary>
         public string GetTempValue(int TemperatureNum, int Length,bool isload)
         {
@@ -684,9 +689,14 @@ namespace TorvaRix
                 // bytes.
                 string Payload = Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1) + Utils.IntToHexString(0, 60);
                 string reSendKey=PDFCmd.ReadTempValueRequest+Utils.IntToHexString(TemperatureNum, 2)+Utils.IntToHexString(Length, 1);
-                // Queued only once per key, so repeated calls do not stack requests for the same
+                // Sent only once per key, so repeated calls do not stack requests for the same
                 // block.
-                if(!SendDataAllData.ContainsKey(reSendKey))SendDataAllData[reSendKey] = PDFCmd.ReadTempValueRequest + Payload;//发送，然后等待数据返回
+                if (!SendDataAllData.ContainsKey(reSendKey))
+                {
+                    var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadTempValueRequest + Payload)).Result;
+                    DataRecieved_Parse(rs.Data);
+                    SendDataAllData[reSendKey] = PDFCmd.ReadTempValueRequest + Payload;//发送，然后等待数据返回
+                }
                 if (isload)
                 {
                     int times = 100*1000;
@@ -1075,13 +1085,14 @@ namespace TorvaRix
 
         /// <summary>
         /// Builds the framed write request (page as two bytes, row as one byte, row value, frame
-        /// check) and prints it to the console; it returns an empty string.
+        /// check), sends it and parses the echo into ReceiveAllData; it returns an empty string.
         /// </summary>
         string WriteRow(int pageNo, int RowNo, string pageValue,int trytime)
         {
             string Payload = Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(RowNo, 1) + pageValue;
             Payload = DordaRelHelper.AddFCS(Payload);
-            Console.WriteLine(string.Format("write page{0} row{1} values: " + PDFCmd.WriteRequest + Payload + "AA", pageNo, RowNo));
+            var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.WriteRequest + Payload + "AA")).Result;
+            DataRecieved_Parse(rs.Data);
             string s = "";
             return s;
         }
@@ -1235,8 +1246,8 @@ namespace TorvaRix
 
         public int NTPTimeCheck(out FailReason fr)
         {
-            // Returns 0 when a server agrees within 10 seconds or none gives a usable reply, 21
-            // when the PC clock is off, and 22 after nine server errors.
+            // Returns 0 when a server agrees within 10 seconds or none gives a usable reply, 22
+            // when the PC clock is off, and 21 after nine server errors.
             return CompareToServerTime(out fr);
         }
 
@@ -1338,10 +1349,10 @@ namespace TorvaRix
                                 DateTime nett = new DateTime(Convert.ToInt32(d[0]) + 2000, Convert.ToInt32(d[1]), Convert.ToInt32(d[2]), Convert.ToInt32(t[0]), Convert.ToInt32(t[1]), Convert.ToInt32(t[2]));
                                 DateTime mytimeUtc = DateTime.UtcNow;
                                 // More than 10 seconds apart sends "56" to the device and returns
-                                // 21; otherwise it returns 0 at once.
+                                // 22; otherwise it returns 0 at once.
                                 if (Math.Abs((mytimeUtc - nett).TotalSeconds) > 10)
                                 {
-                                    res = 21;
+                                    res = 22;
                                     CfgFileConfigCheck(FMI4, out fr);
                                     return res;
                                 }
@@ -1355,11 +1366,11 @@ namespace TorvaRix
                 }
                 catch
                 {
-                    // After the ninth exception "56" is sent and 22 returned.
+                    // After the ninth exception "56" is sent and 21 returned.
                     trytimes--;
                     if (trytimes == 0)
                     {
-                        res = 22;
+                        res = 21;
                         CfgFileConfigCheck(FMI4, out fr);
                         return res;
                     }

@@ -187,9 +187,10 @@ namespace TorvaRix
         {
             try
             {
-                // Discarding the old AllData forces every later getter to read from the device
-                // again.
+                // Discarding the old AllData and the record of sent requests forces every later
+                // getter to read from the device again.
                 AllData = new System.Collections.Generic.SortedList<string, string>();
+                SendDataAllData = new SortedList<string, string>();
                 ReadDone = false;
                 Data = new ITAG4Data(this);
                 // Reading ProductName performs the first device read of page 0 row 0. A USB
@@ -220,15 +221,18 @@ namespace TorvaRix
         public bool Configuration()
         {
             bool res = false;
-            // Waits up to 100 polls of 100 ms (about 10 s) for the configuration reply in AllData,
-            // and succeeds only when the payload starts with 55. If the key never arrives, the
-            // lookup throws KeyNotFoundException and the result is false.
+            // Sends the configuration request, then waits up to 100 polls of 100 ms (about 10 s)
+            // for its reply in AllData, and succeeds only when the payload starts with 55. If the
+            // key never arrives, the lookup throws KeyNotFoundException and the result is false.
             string ReceiveKey = PDFCmd.ConfigurationResponse;
             try
             {
                 if (!AllData.ContainsKey(ReceiveKey))
                 {
                     string AllData_Data = Utils.IntToHexString(0, 32);
+                    AllData_Data = DordaRelHelper.AddFCS(AllData_Data);
+                    byte[] data = this.UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ConfigurationRequest + AllData_Data + "AA")).Result.Data;
+                    DataRecieved_Parse(data);
 
                     int times = 100;
                     while (times-- > 0)
@@ -454,6 +458,7 @@ namespace TorvaRix
                     ReceiveAllData = new System.Collections.Generic.SortedList<string, string>();
                     _WriteRowDataAllData = new SortedList<string, string>();
                     AllData = new System.Collections.Generic.SortedList<string, string>();
+                    SendDataAllData = new SortedList<string, string>();
                     return 1;
                 }
                 return -1;
@@ -628,13 +633,17 @@ namespace TorvaRix
             if (!AllData.ContainsKey(ReceiveKey))
             {
                 // The request payload is the point index as two bytes, the length as one byte and
-                // 60 zero bytes. It is stored in SendDataAllData under prefix, index and length
-                // rather than sent here, and a request already queued is left untouched.
+                // 60 zero bytes. It is sent and its reply parsed, then recorded in SendDataAllData
+                // under prefix, index and length; a request already recorded is not sent again.
                 string SendData = Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1) + Utils.IntToHexString(0, 60);
 
                 string ReadTempValueRequestKey = PDFCmd.ReadTempValueRequest + Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1);
                 if (!SendDataAllData.ContainsKey(ReadTempValueRequestKey))
+                {
+                    byte[] data = this.UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadTempValueRequest + SendData)).Result.Data;
+                    DataRecieved_Parse(data);
                     SendDataAllData[ReadTempValueRequestKey] = PDFCmd.ReadTempValueRequest + SendData;
+                }
 
                 // The call blocks only when isload is true, polling every 1 ms up to 100000 times,
                 // which is at least 100 s.
@@ -1070,12 +1079,13 @@ namespace TorvaRix
         string WriteRow(int pageNo, int RowNo, string pageValue, int trytime)
         {
             // The frame payload is the page as two bytes, the row as one byte and the row data,
-            // followed by the FCS; it is logged to the console with the write prefix and AA
-            // trailer.
+            // followed by the FCS; it is sent with the write prefix and AA trailer, and the echo is
+            // parsed into ReceiveAllData.
             string SendData = Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(RowNo, 1)
                 + pageValue;
             SendData = DordaRelHelper.AddFCS(SendData);
-            Console.WriteLine(string.Format("write page{0} row{1} values: " + PDFCmd.WriteRequest + SendData + "AA",pageNo,RowNo));
+            byte[] data = this.UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.WriteRequest + SendData + "AA")).Result.Data;
+            DataRecieved_Parse(data);
             string result = "";
             return result;
         }

@@ -191,9 +191,11 @@ namespace TorvaRix
         {
             try
             {
-                // Starts from an empty reply cache so values read from an earlier connection are
-                // not reused. Clearing ReadDone makes the next DoRead fetch pages again.
+                // Starts from an empty reply cache and an empty record of sent requests, so values
+                // read from an earlier connection are not reused. Clearing ReadDone makes the next
+                // DoRead fetch pages again.
                 AllData = new SortedList<string, string>();
+                SendDataAllData = new SortedList<string, string>();
 
                 ReadDone = false;
                 // Data is replaced on each connect.
@@ -231,14 +233,17 @@ namespace TorvaRix
         {
             bool res = false;
 
-            // The acknowledgement is read from the cache. When it is not there yet, the cache is
-            // polled every 100 ms for up to about 10 s.
+            // When no acknowledgement is cached yet, the configuration request is sent and the
+            // cache is polled every 100 ms for up to about 10 s.
             string strKey = PDFCmd.ConfigurationResponse;
             try
             {
                 if (!AllData.ContainsKey(strKey))
                 {
                     string rtccCmd = Utils.IntToHexString(0, 32);
+                    rtccCmd = DordaRelHelper.AddFCS(rtccCmd);
+                    byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ConfigurationRequest + rtccCmd + "AA")).Result.Data;
+                    DataRecieved_Parse(datas);
 
                     int waitTimeout = 100;
                     while (waitTimeout-- > 0)
@@ -495,11 +500,12 @@ namespace TorvaRix
                 //系统时间校验
                 if (res1 && CheckingRTCC(3, out errorMessage) && Configuration())
                 {
-                    // All three caches are cleared on every outcome, so the next write starts with
+                    // All the caches are cleared on every outcome, so the next write starts with
                     // no staged rows and no stale replies.
                     ReceiveAllData = new SortedList<string, string>();
                     _WriteRowDataAllData = new SortedList<string, string>();
                     AllData = new SortedList<string, string>();
+                    SendDataAllData = new SortedList<string, string>();
                     return 1; //写入成功
                 }
                 else
@@ -507,6 +513,7 @@ namespace TorvaRix
                     ReceiveAllData = new SortedList<string, string>();
                     _WriteRowDataAllData = new SortedList<string, string>();
                     AllData = new SortedList<string, string>();
+                    SendDataAllData = new SortedList<string, string>();
 
                     return -1; //校验失败。。。
                 }
@@ -519,6 +526,7 @@ namespace TorvaRix
                 ReceiveAllData = new SortedList<string, string>();
                 _WriteRowDataAllData = new SortedList<string, string>();
                 AllData = new SortedList<string, string>();
+                SendDataAllData = new SortedList<string, string>();
                 if (trytimes > 0)
                 {
                     return NewDoWrite(trytimes -= 1);
@@ -631,7 +639,7 @@ namespace TorvaRix
 
         public string GetTempValue(int TemperatureNum, int Length)
         {
-            // Non-blocking form: it queues the request and returns "" while the value is not
+            // Non-blocking form: it sends the request once and returns "" while no value is
             // cached.
             return GetTempValue(TemperatureNum, Length, false);
         }
@@ -642,13 +650,18 @@ namespace TorvaRix
 
             if (!AllData.ContainsKey(strKey))
             {
-                // The request is not sent here. It is stored in SendDataAllData under the request
-                // key, and only if it is not already queued, so repeated calls add no duplicates.
+                // The request is sent and its reply parsed, then recorded in SendDataAllData under
+                // the request key, and only if it is not already recorded, so repeated calls send
+                // no duplicates.
                 string Strcrccheck = Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1) + Utils.IntToHexString(0, 60);
                 string str = PDFCmd.ReadTempValueRequest + Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1);
 
                 if (!SendDataAllData.ContainsKey(str))
+                {
+                    byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadTempValueRequest + Strcrccheck)).Result.Data;
+                    DataRecieved_Parse(datas);
                     SendDataAllData[str] = PDFCmd.ReadTempValueRequest + Strcrccheck;
+                }
 
                 if (isload)
                 {
@@ -892,13 +905,14 @@ namespace TorvaRix
         private string WriteRow(int pageNo, int RowNo, string pageValue, int trytime)
         {
 
-            // The frame is page, row and the row value with a frame check sequence. It is written
-            // to the console with the request prefix and closing "AA", and the method returns an
-            // empty string.
+            // The frame is page, row and the row value with a frame check sequence. It is sent
+            // with the request prefix and closing "AA" and the echo is parsed into
+            // ReceiveAllData; the method returns an empty string.
             string strSend = Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(RowNo, 1) + pageValue;
             strSend = DordaRelHelper.AddFCS(strSend);
 
-            Console.WriteLine($"write page{pageNo} row{RowNo} values: " + PDFCmd.WriteRequest + strSend + "AA");
+            byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.WriteRequest + strSend + "AA")).Result.Data;
+            DataRecieved_Parse(datas);
 
             string result = "";
             return result;
