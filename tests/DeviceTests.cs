@@ -4,9 +4,7 @@
  * factory-initialise it.
  */
 using System;
-using System.Linq;
 using Stubs;
-using TorvaRix.Common;
 using Xunit;
 
 namespace TorvaRix.Tests

@@ -34,11 +34,6 @@ namespace TorvaRix.Tests
             return logger;
         }
 
-        public static T Connect<T>(SimulatedLogger logger) where T : IDevice, new()
-        {
-            return Connect<T>((Device.Net.IDevice)logger);
-        }
-
         public static T Connect<T>(Device.Net.IDevice usb) where T : IDevice, new()
         {
             T device = new T { UsbDevice = usb };
