@@ -33,7 +33,8 @@ namespace TorvaRix
     public class ITAG4BIODevice
     {
         /// <summary>
-        /// Set by DoRead on each loop pass as (i + 1) × 100 / cishu and exposed as Schedule.
+        /// Set by DoRead on each loop pass as (min(i, cishu) + 1) × 100 / (cishu + 1) and exposed
+        /// as Schedule, so it reaches 100 with the last page read.
         /// </summary>
         private double _Schedule = 0;
         public string DiskNum { get; set; }
@@ -75,8 +76,8 @@ namespace TorvaRix
         /// </summary>
         private SortedList<string, string> _WriteRowDataAllData = new SortedList<string, string>();
         /// <summary>
-        /// Guards the sorted lists between DataRecieved_Parse and the polling loops, since
-        /// SortedList is not safe for concurrent use.
+        /// Guards the sorted lists between DataRecieved_Parse, the polling loops and GetValue's row
+        /// reads, since SortedList is not safe for concurrent use.
         /// </summary>
         public object _lock = new object();
         /// <summary>
@@ -91,10 +92,10 @@ namespace TorvaRix
         /// </summary>
         private bool _ConnectCompleted = false;
         /// <summary>
-        /// Set by the setup-read thread in connectDeviceWithRead; the caller spins on it before
-        /// starting DoRead.
+        /// Set by the setup-read thread in connectDeviceWithRead when it ends, even on a failed
+        /// read; the caller spins on it before starting DoRead.
         /// </summary>
-        private bool isread = false;
+        private volatile bool isread = false;
         /// <summary>
         /// model No.
         /// </summary>
@@ -368,12 +369,13 @@ namespace TorvaRix
                         }
                         isread = true;
                     }
-                    catch { }
+                    // A failed read also ends the wait below; DoRead then reads what is missing.
+                    catch { isread = true; }
                 });
                 t.IsBackground = true;
                 t.Start();
                 // Blocks the calling thread until the setup thread sets isread, so DoRead only
-                // starts once those rows are cached.
+                // starts once that thread has ended.
                 while(!isread)//初始化完成之后读数据
                 {
 
@@ -423,14 +425,14 @@ namespace TorvaRix
                     int cishu = 10 + (count / 128);
                     for (int i = 0; i < 600; i++)
                     {
-                        // Only indexes up to cishu read rows; later passes only update _Schedule.
+                        // Only indexes up to cishu read rows; later passes leave _Schedule at 100.
                         if (i <= cishu)
                         {
                             // Each GetValue requests a row once and caches it in AllData.
                             for (int j = 0; j < 8; j++)
                                 GetValue(i, j);
                         }
-                        _Schedule = Convert.ToDouble(i + 1) * 100 / Convert.ToDouble(cishu);
+                        _Schedule = Convert.ToDouble(Math.Min(i, cishu) + 1) * 100 / Convert.ToDouble(cishu + 1);
                     }
                     _ConnectCompleted = true;
                     ReadDone = true;
@@ -747,7 +749,12 @@ namespace TorvaRix
 
         public string GetValue(int page, int row)
         {
-           return GetValue(page, row, 3);
+            // A row is read under the lock, so a getter on the caller's thread and the DoRead
+            // thread take turns on the reply lists and the USB link.
+            lock (_lock)
+            {
+                return GetValue(page, row, 3);
+            }
         }
         string GetValue(int page, int row,int trytimes) {
             // Reply key: ReadResponse plus four hex digits of page and two of row, e.g. page 4 row
@@ -755,8 +762,8 @@ namespace TorvaRix
             string key = PDFCmd.ReadResponse + page.ToString("X4") + row.ToString("X2");
             if (!AllData.ContainsKey(key))
             {
-                // ReadRow sends at most once per page and row and already waits up to a second;
-                // this loop waits a further 100 polls.
+                // ReadRow sends unless the page and row are recorded as sent and already waits up
+                // to a second; this loop waits a further 100 polls.
                 ReadRow(page, row);
                 int times = 100;
                 while (times-- > 0)
@@ -773,10 +780,12 @@ namespace TorvaRix
             }
 
             // After three more tries with no reply, Reset is called and an empty string returned,
-            // so getters see an empty row.
+            // so getters see an empty row. Each try drops the record of the sent request, so
+            // ReadRow asks again.
             if (!AllData.ContainsKey(key) )
             {if (trytimes > 0)
                 {
+                    SendDataAllData.Remove(PDFCmd.ReadRequest + Utils.IntToHexString(page, 2) + Utils.IntToHexString(row, 1));
                     return GetValue(page, row, trytimes = trytimes - 1);
                 }
                 else
@@ -835,7 +844,7 @@ namespace TorvaRix
             Payload = DordaRelHelper.AddFCS(Payload);
             string key01=PDFCmd.ReadRequest+Utils.IntToHexString(pageNo,2)+Utils.IntToHexString(row,1);
             // SendDataAllData marks this row as requested; while its entry stays, later calls only
-            // wait and never resend.
+            // wait and never resend. GetValue's retries drop the entry.
             if (!SendDataAllData.ContainsKey(key01))
             {
                 var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadRequest + Payload + "AA")).Result;

@@ -299,7 +299,8 @@ namespace TorvaRix
                         }
                         isread = true;
                     }
-                    catch { }
+                    // A failed read also ends the wait below; DoRead then reads what is missing.
+                    catch { isread = true; }
                 });
                 thread.IsBackground = true;
                 thread.Start();
@@ -347,7 +348,7 @@ namespace TorvaRix
                 {
                     // Data.CH1LogCount sets how many pages are scanned. With 1000 logged points, j
                     // is 10 + 1000/128 = 17 (integer division), so pages 0 to 17 are read with
-                    // eight rows each.
+                    // eight rows each, and Schedule reaches 100 with page 17 and stays there.
                     int logCount = Data.CH1LogCount;
                     int j = 10 + logCount / 128;
                     for (int i = 0; i < 600; i++)
@@ -357,7 +358,7 @@ namespace TorvaRix
                             for(int ii=0;ii<8;ii++)
                                 GetValue(i, ii);
                         }
-                        _Schedule = (Convert.ToDouble(i + 1) * 100) / Convert.ToDouble(j);
+                        _Schedule = (Convert.ToDouble(Math.Min(i, j) + 1) * 100) / Convert.ToDouble(j + 1);
                     }
                     // The completion flags are set only if no read threw. On failure ReadDone
                     // stays false, so a later call starts over.
@@ -700,7 +701,12 @@ namespace TorvaRix
         }
         public string GetValue(int page, int row)
         {
-            return GetValue(page, row, 3);
+            // A row is read under the lock, so a getter on the caller's thread and the DoRead
+            // thread take turns on the reply lists and the USB link.
+            lock (_lock)
+            {
+                return GetValue(page, row, 3);
+            }
         }
 
         string GetValue(int page, int row, int trytimes)
@@ -710,8 +716,8 @@ namespace TorvaRix
             string ReceiveKey = PDFCmd.ReadResponse + page.ToString("X4") + row.ToString("X2");
             if (!AllData.ContainsKey(ReceiveKey))
             {
-                // ReadRow sends the request at most once per key and already polls up to 1000
-                // times; this loop adds up to 100 more polls of 1 ms.
+                // ReadRow sends the request unless it is recorded as sent and already polls up to
+                // 1000 times; this loop adds up to 100 more polls of 1 ms.
                 ReadRow(page, row);
 
                 int times = 100;
@@ -729,10 +735,12 @@ namespace TorvaRix
             }
             if (!AllData.ContainsKey(ReceiveKey))
             {
-                // Makes three retries by default; after the last one it calls Reset and returns an
-                // empty string.
+                // Makes three retries by default, each dropping the record of the sent request so
+                // that ReadRow asks again; after the last one it calls Reset and returns an empty
+                // string.
                 if (trytimes > 0)
                 {
+                    SendDataAllData.Remove(PDFCmd.ReadRequest + Utils.IntToHexString(page, 2) + Utils.IntToHexString(row, 1));
                     return GetValue(page, row, trytimes -= 1);
                 }
                 else
@@ -789,7 +797,8 @@ namespace TorvaRix
             SendData = DordaRelHelper.AddFCS(SendData);
             string ReadRequestKey = PDFCmd.ReadRequest + Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(row, 1);
             // SendDataAllData records every request already sent, so each row goes to the device
-            // only once until that list is cleared, as FactoryInit does.
+            // only once until its entry is dropped, as GetValue's retries do, or the list is
+            // cleared, as FactoryInit does.
             if (!SendDataAllData.ContainsKey(ReadRequestKey))
             {
                 // The reply is parsed straight away, and the request is recorded only after that
@@ -1541,8 +1550,8 @@ namespace TorvaRix
         /// </summary>
         SortedList<string, string> _WriteRowDataAllData = new SortedList<string, string>();
         /// <summary>
-        /// Guards the lists while parse results are stored and while waiting callers check for
-        /// their keys.
+        /// Guards the lists while parse results are stored, while waiting callers check for their
+        /// keys and while GetValue reads a row.
         /// </summary>
         public object _lock = new object();
 
@@ -1573,7 +1582,7 @@ namespace TorvaRix
             msg = msg.Replace('0', 'F');
             return msg;
         }
-        bool isread = false;
+        volatile bool isread = false;
         int temppoints = 0;
     }
 }

@@ -300,20 +300,20 @@ namespace TorvaRix
                                 }
                             }
                         }
-                        // Set only when every ReadRow call in the loop returned without an
-                        // exception.
                         isread = true;
                     }
                     catch
                     {
-
+                        // A failed read also ends the wait below; DoRead then reads what is
+                        // missing.
+                        isread = true;
                     }
                 }));
                 readRowsThread.IsBackground = true;
                 readRowsThread.Start();
 
                 // The calling thread spins on isread, so DoRead below starts only after the
-                // pre-read rows have been parsed into the cache.
+                // pre-read has ended.
                 while (!isread)
                 {
 
@@ -384,8 +384,9 @@ namespace TorvaRix
                             for (int h1 = 0; h1 < 8; h1++)
                                 GetValue(page, h1);
                         }
-                        // With NeedReadRowNum 17 the value reaches 100 at page 16 (17 * 100 / 17).
-                        _Schedule = (Convert.ToDouble(page + 1) * 100) / Convert.ToDouble(NeedReadRowNum);
+                        // With NeedReadRowNum 17 the value reaches 100 at page 17 (18 * 100 / 18)
+                        // and stays there for the later indexes.
+                        _Schedule = (Convert.ToDouble(Math.Min(page, NeedReadRowNum) + 1) * 100) / Convert.ToDouble(NeedReadRowNum + 1);
                     }
                     // Both flags are set only when the loop finishes without an exception.
                     _ConnectCompleted = true;
@@ -719,8 +720,13 @@ namespace TorvaRix
         }
         public string GetValue(int page, int row)
         {
-            // Three extra attempts by default.
-            return GetValue(page, row, 3);
+            // Three extra attempts by default. A row is read under the lock, so a getter on the
+            // caller's thread and the DoRead thread take turns on the reply lists and the USB
+            // link.
+            lock (_lock)
+            {
+                return GetValue(page, row, 3);
+            }
         }
         private string GetValue(int page, int row, int trytimes)
         {
@@ -754,8 +760,10 @@ namespace TorvaRix
             {
                 // After four attempts in total the device is reset and an empty string is
                 // returned. The properties below then cut their fields from that empty string.
+                // Each attempt drops the record of the sent request, so ReadRow asks again.
                 if (trytimes > 0)
                 {
+                    SendDataAllData.Remove(PDFCmd.ReadRequest + Utils.IntToHexString(page, 2) + Utils.IntToHexString(row, 1));
                     return GetValue(page, row, trytimes -= 1);
                 }
                 else
@@ -809,8 +817,9 @@ namespace TorvaRix
             string strSend = Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(row, 1) + Utils.IntToHexString(0, 32);
             strSend = DordaRelHelper.AddFCS(strSend);
             string s = PDFCmd.ReadRequest + Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(row, 1);
-            // A request already recorded in SendDataAllData is not sent again. The record is
-            // written only after the reply has been parsed.
+            // A request already recorded in SendDataAllData is not sent again until GetValue's
+            // retries drop the record. The record is written only after the reply has been
+            // parsed.
             if (!SendDataAllData.ContainsKey(s))
             {
                 byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadRequest + strSend + "AA")).Result.Data;
@@ -1518,9 +1527,10 @@ namespace TorvaRix
         #endregion
 
         /// <summary>
-        /// Set by the pre-read thread in connectDeviceWithRead, and the calling thread spins on it.
+        /// Set by the pre-read thread in connectDeviceWithRead when it ends, even on a failed read,
+        /// and the calling thread spins on it.
         /// </summary>
-        bool isread = false;
+        volatile bool isread = false;
         private static double d = 2.78;
 
         int temppoints = 0;
@@ -1656,7 +1666,8 @@ namespace TorvaRix
         SortedList<string, string> _WriteRowDataAllData = new SortedList<string, string>();
 
         /// <summary>
-        /// Monitor held by cache updates and by the polling loops that check for replies.
+        /// Monitor held by cache updates, by the polling loops that check for replies and by
+        /// GetValue while it reads a row.
         /// </summary>
         public object _lock = new object();
         /// <summary>

@@ -4,6 +4,7 @@
  * factory-initialise it.
  */
 using System;
+using System.Threading.Tasks;
 using Stubs;
 using Xunit;
 
@@ -87,6 +88,42 @@ namespace TorvaRix.Tests
             int sent = logger.Requests.Count;
             Assert.Equal(300, device.Data.TempList.Count);
             Assert.Equal(sent, logger.Requests.Count);
+        }
+
+        [Fact]
+        public void Connect_with_read_gets_past_a_failed_read_on_every_device_class()
+        {
+            foreach (dynamic device in Loggers.EveryClass(model => new FaultyLink(Loggers.Make(model)) { FailOnce = "68AA31000300" }))
+            {
+                Task<bool> connecting = Task.Run(() => (bool)device.connectDeviceWithRead());
+                Assert.True(connecting.Wait(TimeSpan.FromSeconds(20)) && connecting.Result);
+                Loggers.WaitUntil(() => (bool)device.isConnectCompleted);
+                Assert.Equal(100, (double)device.Schedule);
+            }
+        }
+
+        [Fact]
+        public void Getters_take_turns_on_the_link_with_the_background_read()
+        {
+            // 2048 readings: pages 0 to 26 hold the trip.
+            foreach (dynamic device in Loggers.EveryClass(model => { SimulatedLogger logger = Loggers.Make(model); logger.Write(4, 0, 3, "0800"); return new FaultyLink(logger); }))
+            {
+                Assert.True(device.connectDeviceWithRead());
+                for (int page = 26; page > 10; page--)
+                    Assert.Equal(512, ((string)device.GetValue(page)).Length);
+                Loggers.WaitUntil(() => (bool)device.isConnectCompleted);
+                Assert.False(((FaultyLink)device.UsbDevice).Overlapped);
+            }
+        }
+
+        [Fact]
+        public void A_row_whose_reply_is_lost_is_asked_for_again()
+        {
+            foreach (dynamic device in Loggers.EveryClass(model => new FaultyLink(Loggers.Make(model, "SN0042")) { LoseOnce = "68AA31000000" }))
+            {
+                Assert.True(device.connectDevice(false));
+                Assert.Equal("SN0042", (string)device.SerialNumber);
+            }
         }
 
         [Fact]

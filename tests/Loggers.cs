@@ -4,6 +4,7 @@
  */
 using System;
 using System.Diagnostics;
+using System.IO;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
@@ -46,6 +47,14 @@ namespace TorvaRix.Tests
             ITAG4BIODevice device = new ITAG4BIODevice { UsbDevice = usb };
             Assert.True(device.connectDevice(false));
             return device;
+        }
+
+        /// <summary>
+        /// One device of each class, each on its own link to a logger of its model.
+        /// </summary>
+        public static dynamic[] EveryClass(Func<string, Device.Net.IDevice> link)
+        {
+            return new dynamic[] { new ITAG4Device { UsbDevice = link(ITAG4) }, new TempodDevice { UsbDevice = link(Tempod90S) }, new ITAG4BIODevice { UsbDevice = link("0107") } };
         }
 
         public static string Ascii(string text)
@@ -101,6 +110,51 @@ namespace TorvaRix.Tests
             if (result.Data[1] == 0x56)
                 result.Data[37] ^= 0x01;
             return result;
+        }
+    }
+
+    /// <summary>
+    /// A USB link to a logger that fails the first request starting with FailOnce, answers the
+    /// first one starting with LoseOnce with a blank reply, and notes two requests at once.
+    /// </summary>
+    public class FaultyLink : Device.Net.IDevice
+    {
+        private readonly SimulatedLogger logger;
+        private int busy;
+
+        public FaultyLink(SimulatedLogger logger)
+        {
+            this.logger = logger;
+        }
+
+        public string FailOnce { get; set; }
+        public string LoseOnce { get; set; }
+        public bool Overlapped { get; private set; }
+
+        public async Task<ReadResult> WriteAndReadAsync(byte[] writeBuffer)
+        {
+            string request = Convert.ToHexString(writeBuffer);
+            if (Interlocked.Increment(ref busy) > 1)
+                Overlapped = true;
+            try
+            {
+                Thread.Sleep(1);
+                if (FailOnce != null && request.StartsWith(FailOnce))
+                {
+                    FailOnce = null;
+                    throw new IOException("link failed");
+                }
+                if (LoseOnce != null && request.StartsWith(LoseOnce))
+                {
+                    LoseOnce = null;
+                    return new ReadResult(new byte[64]);
+                }
+                return await logger.WriteAndReadAsync(writeBuffer);
+            }
+            finally
+            {
+                Interlocked.Decrement(ref busy);
+            }
         }
     }
 }
