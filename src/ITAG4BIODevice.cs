@@ -807,11 +807,12 @@ namespace TorvaRix
         {
             string s = "";
             string key = PDFCmd.WriteRequest + page.ToString("X4") + row.ToString("X2");
-            // An unstaged row starts from a zero row built by IntToHexString(0, 32), so SetValue
-            // on it edits zeros rather than the device's current row.
+            // An unstaged row starts from the device's current row, so SetValue on it changes only
+            // its own bytes; a row that cannot be read gives an empty string, which SetValue
+            // refuses.
             if (!_WriteRowDataAllData.ContainsKey(key))
             {      
-                string tempString = Utils.IntToHexString(0, 32);               
+                string tempString = GetValue(page, row);               
                 return tempString;
             }
             else

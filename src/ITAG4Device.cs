@@ -759,9 +759,9 @@ namespace TorvaRix
         }
 
         /// <summary>
-        /// Returns the staged image of a row, or a zero-filled row from Utils.IntToHexString(0, 32)
-        /// when nothing is staged. Device contents are never used, so SetValue on an unstaged row
-        /// edits a blank row.
+        /// Returns the staged image of a row, or the device's row from GetValue when nothing is
+        /// staged, so SetValue on an unstaged row changes only its own bytes. A row that cannot be
+        /// read gives an empty string, which SetValue refuses.
         /// </summary>
         public string GetWriteValue(int page, int row, int trytimes)
         {
@@ -769,7 +769,7 @@ namespace TorvaRix
             string ReceiveKey = PDFCmd.WriteRequest + page.ToString("X4") + row.ToString("X2");
             if (!_WriteRowDataAllData.ContainsKey(ReceiveKey))
             {
-                string Data = Utils.IntToHexString(0, 32);
+                string Data = GetValue(page, row);
                 return Data;
             }
             else

@@ -522,10 +522,10 @@ namespace TorvaRix
             }
             catch (Exception ex)
             {
-                // After an exception the caches are cleared and the method calls itself with one
-                // try fewer. It returns 0 only when no tries remain.
+                // After an exception the reply caches are cleared and the method calls itself with
+                // one try fewer, sending the staged rows again. It returns 0 only when no tries
+                // remain, and only then drops the staged rows.
                 ReceiveAllData = new SortedList<string, string>();
-                _WriteRowDataAllData = new SortedList<string, string>();
                 AllData = new SortedList<string, string>();
                 SendDataAllData = new SortedList<string, string>();
                 if (trytimes > 0)
@@ -534,6 +534,7 @@ namespace TorvaRix
                 }
                 else
                 {
+                    _WriteRowDataAllData = new SortedList<string, string>();
                     return 0; // Communication failure
                 }
             }
@@ -783,13 +784,13 @@ namespace TorvaRix
         public string GetWriteValue(int page, int row, int trytimes)
         {
             // Staged rows use the same key that SetValue updates and NewDoWrite parses. A row not
-            // yet staged starts as a zero-filled row rather than the device contents, and that
-            // starting value is stored so later edits build on it.
+            // yet staged starts as the device's current row, so SetValue changes only its own
+            // bytes, and that starting value is stored so later edits build on it.
             string strKey = PDFCmd.WriteRequest + page.ToString("X4") + row.ToString("X2");
 
             if (!_WriteRowDataAllData.ContainsKey(strKey))
             {
-                string str = Utils.IntToHexString(0, 32);
+                string str = GetValue(page, row);
                 _WriteRowDataAllData[strKey] = str;
                 return str;
             }

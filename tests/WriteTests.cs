@@ -55,6 +55,16 @@ namespace TorvaRix.Tests
         }
 
         [Fact]
+        public void DoWrite_on_a_Tempod_sends_the_rows_again_after_a_failed_send()
+        {
+            SimulatedLogger logger = Loggers.Make(Loggers.Tempod90S);
+            TempodDevice device = Loggers.Connect<TempodDevice>(new FaultyLink(logger) { FailOnce = "685572" });
+            Assert.True(device.SetValue(2, 3, 0, 32, Row));
+            Assert.Equal(1, device.DoWrite());
+            Assert.Equal(Row, device.GetValue(2, 3));
+        }
+
+        [Fact]
         public void DoWrite_fails_when_the_logger_clock_is_off()
         {
             SimulatedLogger logger = Loggers.Make(Loggers.Tempod90S);
