@@ -956,7 +956,11 @@ namespace TorvaRix
             string key = PDFCmd.NewStopRecordResponse;
             try
             {
-                // A reply cached from an earlier call is reused without sending again.
+                // A reply cached from an earlier call is removed, so each call sends again.
+                if (AllData.ContainsKey(key))
+                {
+                    AllData.Remove(key);
+                }
                 if (!AllData.ContainsKey(key))
                 {
                     // Payload is 32 zero bytes plus the frame check.
@@ -1272,7 +1276,7 @@ namespace TorvaRix
                 // Uses the first address the name resolves to; the socket is IPv4 on port 123.
                 var addresses = Dns.GetHostEntry("ntp.ntsc.ac.cn").AddressList;
                 var ipEndPoint = new IPEndPoint(addresses[0], 123);
-                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
                 socket.Connect(ipEndPoint);
                 // A reply slower than three seconds throws, and the catch returns the PC's UTC
                 // time instead.
@@ -1331,7 +1335,7 @@ namespace TorvaRix
                 try
                 {
                     string data = string.Empty;
-                    var tcp = new TcpClient();
+                    using var tcp = new TcpClient();
                     // A server that does not connect within one second yields no data and is
                     // skipped without counting as a failure.
                     if (tcp.ConnectAsync(server, 13).Wait(1000))

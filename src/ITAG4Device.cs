@@ -918,9 +918,12 @@ namespace TorvaRix
             string ReceiveKey = PDFCmd.NewStopRecordResponse;
             try
             {
-                // A stop reply already in AllData is reused without sending anything, because it
-                // is not removed first. Otherwise the request carries 32 zero bytes plus an FCS
-                // and waits up to 10 s.
+                // An earlier stop reply is removed first, so each call sends the request. It
+                // carries 32 zero bytes plus an FCS and waits up to 10 s.
+                if (AllData.ContainsKey(ReceiveKey))
+                {
+                    AllData.Remove(ReceiveKey);
+                }
                 if (!AllData.ContainsKey(ReceiveKey))
                 {
                     string AllData_Data = Utils.IntToHexString(0, 32);
@@ -1274,7 +1277,7 @@ namespace TorvaRix
                 IPAddress[] addresses = Dns.GetHostEntry("ntp.ntsc.ac.cn").AddressList;
 
                 var ipEndPoint = new IPEndPoint(addresses[0], 123);
-                var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
+                using var socket = new Socket(AddressFamily.InterNetwork, SocketType.Dgram, ProtocolType.Udp);
 
                 socket.Connect(ipEndPoint);
                 //Stops code hang if NTP is blocked
@@ -1357,7 +1360,7 @@ namespace TorvaRix
                 try
                 {
                     string timecheckString = string.Empty;
-                    TcpClient tclient = new TcpClient();
+                    using TcpClient tclient = new TcpClient();
 
                     // Uses the daytime service on TCP port 13. If a connection is not made within
                     // 1000 ms, the string stays empty and the next server is tried.
@@ -1521,9 +1524,9 @@ namespace TorvaRix
                 SendDataAllData.Clear();
                 ReceiveAllData.Clear();
                 AllData.Clear();
-            // The model must be given as four lowercase hex digits, after any 0x, to match
-            // DeviceID.ToString("x4"): 12ab can match, 12AB never does.
-            if (ConnectDevice.SerialNumber.Equals(serialNumber) && ConnectDevice.DeviceID.ToString("x4").Equals(model))
+            // The model must be given as four hex digits, after any 0x, to match
+            // DeviceID.ToString("x4") in either case: 12ab and 12AB both can match.
+            if (ConnectDevice.SerialNumber.Equals(serialNumber) && ConnectDevice.DeviceID.ToString("x4").Equals(model, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }

@@ -859,11 +859,14 @@ namespace TorvaRix
         private bool StopRecord(int trytimes)
         {
             bool result = false;
-            // The stop request is sent only when no acknowledgement is cached, then the cache is
-            // polled every 100 ms for up to 10 s, with up to three more attempts. A cached
-            // acknowledgement is reused, so a second call answers from the earlier reply. Only one
+            // An earlier acknowledgement is dropped and the stop request sent, then the cache is
+            // polled every 100 ms for up to 10 s, with up to three more attempts. Only one
             // starting with "55" means success.
             string strKey = PDFCmd.NewStopRecordResponse;
+            if (AllData.ContainsKey(strKey))
+            {
+                AllData.Remove(strKey);
+            }
 
             if (!AllData.ContainsKey(strKey))
             {
@@ -1289,7 +1292,7 @@ namespace TorvaRix
                 try
                 {
                     String NTPresponse = string.Empty;
-                    TcpClient tcpClient = new TcpClient();
+                    using TcpClient tcpClient = new TcpClient();
 
                     // Port 13 is the Daytime service. If the connection is not made within 1 s the
                     // response stays empty, and the host is skipped without counting as a failure.
@@ -1618,9 +1621,9 @@ namespace TorvaRix
             SendDataAllData.Clear();
             ReceiveAllData.Clear();
             AllData.Clear();
-            // Success needs the re-read serial to equal s and the ID, as four lowercase hex
-            // digits, to equal d after the "0x" removal. So d must be lowercase to match.
-            if (ConnectDevice.SerialNumber.Equals(s) && ConnectDevice.DeviceID.ToString("x4").Equals(d))
+            // Success needs the re-read serial to equal s and the ID, as four hex digits, to equal
+            // d after the "0x" removal, in either case.
+            if (ConnectDevice.SerialNumber.Equals(s) && ConnectDevice.DeviceID.ToString("x4").Equals(d, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }

@@ -182,10 +182,10 @@ namespace TorvaRix.Tests
         }
 
         [Fact]
-        public void FactoryInit_fails_for_a_model_in_upper_case()
+        public void FactoryInit_takes_a_model_in_upper_case()
         {
             TempodDevice device = Loggers.Connect<TempodDevice>(Loggers.Make(Loggers.Tempod90S));
-            Assert.False(device.FactoryInit(device, "SN78", "010A", "PART-2"));
+            Assert.True(device.FactoryInit(device, "SN78", "010A", "PART-2"));
             Assert.Equal(0x10A, device.DeviceID);
         }
     }

@@ -119,8 +119,9 @@ namespace TorvaRix.Common
                 }
             }
 
-            // If every host fails, ntpResult is still null, and reading Value throws
-            // InvalidOperationException.
+            // If every host fails, there is no time to give.
+            if (!ntpResult.HasValue)
+                throw new InvalidOperationException("No NTP server answered");
             return ntpResult.Value.NtpTime;
         }
     }
