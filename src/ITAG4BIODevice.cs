@@ -85,8 +85,6 @@ namespace TorvaRix
         /// and disconnectDevice clear it.
         /// </summary>
         private bool ReadDone = false;
-        private int TemperatureNum = 0;
-        private int TemperatureLength = 0;
         /// <summary>
         /// Set only when DoRead has read all its pages.
         /// </summary>
@@ -160,8 +158,7 @@ namespace TorvaRix
             get
             {
                 // First byte of page 4 row 0 read as hex; isFileCfgAllowed compares it with 4.
-                int i = GetValue(4, 0).SubStringEx(0, 2).IntPause(NumberStyles.HexNumber);
-                return i;
+                return GetValue(4, 0).SubStringEx(0, 2).IntPause(NumberStyles.HexNumber);
             }
         }
         /// <summary>
@@ -335,7 +332,7 @@ namespace TorvaRix
                 // starting with "55" counts as success.
                 if (AllData[key].StartsWith("55")) r = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 r = false;
             }
@@ -412,7 +409,6 @@ namespace TorvaRix
                 return false;
             }
         }
-        int temppoints = 0;
         public void DoRead()
         {
             if (!ReadDone)
@@ -461,8 +457,6 @@ namespace TorvaRix
         {
             try
             {
-                string s = "1,2,3";
-                string[] list = s.Split(',');
                 bool isequels = false;
                 foreach(var mydata in _WriteRowDataAllData)
                 {
@@ -520,7 +514,6 @@ namespace TorvaRix
                         break;
                     }
                 }
-                string text = "";
                 // Matching echoes still fail unless the device clock is within 60 seconds of the
                 // PC and the configuration reply starts with "55"; only then are the caches
                 // cleared so later reads fetch fresh rows.
@@ -537,7 +530,7 @@ namespace TorvaRix
                     return -1;//未设置成功
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Exceptions retry the whole write, e.g. 3 gives up to four passes, then 0; -1
                 // means the passes finished but a check failed.
@@ -592,7 +585,6 @@ namespace TorvaRix
                 // byte out of range throws and triggers a retry.
                 DateTime startTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                 DateTime currenttime = DateTime.UtcNow;
-                TimeSpan span = startTime - currenttime;
                 // Passes only within 60 seconds of the PC's UTC clock, e.g. device 12:00:30
                 // against PC 12:00:00 passes, 12:01:30 fails.
                 if (startTime < currenttime.AddSeconds(60) && startTime > currenttime.AddSeconds(-60))
@@ -650,7 +642,6 @@ namespace TorvaRix
                 byte[] bytes = Utils.HexToByte(AllData[key]);
                 DateTime startTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                 DateTime currenttime = GetNetworkTime();
-                TimeSpan span = startTime - currenttime;
                 if (startTime < currenttime.AddSeconds(3) && startTime > currenttime.AddSeconds(-3))
                 {
                     return true;
@@ -683,7 +674,6 @@ namespace TorvaRix
         /// </summary>
         public string GetTempValue(int TemperatureNum, int Length,bool isload)
         {
-            string s = "";
             string key = PDFCmd.ReadTempValueResponse + TemperatureNum.ToString("X4") + Length.ToString("X2");
             if (!AllData.ContainsKey(key))
             {
@@ -735,7 +725,7 @@ namespace TorvaRix
                 }
             }
             // Empty when the block is not cached and isload is false or the wait ran out.
-            return s;
+            return "";
         }
 
         public string GetValue(int page)
@@ -805,15 +795,13 @@ namespace TorvaRix
 
         public string GetWriteValue(int page, int row,int trytimes)
         {
-            string s = "";
             string key = PDFCmd.WriteRequest + page.ToString("X4") + row.ToString("X2");
             // An unstaged row starts from the device's current row, so SetValue on it changes only
             // its own bytes; a row that cannot be read gives an empty string, which SetValue
             // refuses.
             if (!_WriteRowDataAllData.ContainsKey(key))
             {      
-                string tempString = GetValue(page, row);               
-                return tempString;
+                return GetValue(page, row);
             }
             else
             {
@@ -872,8 +860,7 @@ namespace TorvaRix
                     Thread.Sleep(1);
                 }
             }
-            string s = "";
-            return s;
+            return "";
         }
 
         private void DataRecieved_Parse(byte[] Data)//Data即接收到的数据，以68开头，链路层数据解析，当收到一帧数据时DataRecieved_Parse就会被调用，这个函数的主要功能是根据数据包的类型（6856或6838什么的）分类累加入AllData数组 
@@ -990,7 +977,7 @@ namespace TorvaRix
                     if (AllData[key].StartsWith("55")) r = true;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 r = false;
             }
@@ -1052,9 +1039,7 @@ namespace TorvaRix
             }
             if (!AllData.ContainsKey(key))
             {
-                var temp = Utils.IntToHexString(0, 32);
-                temp = cmd;
-                var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.CfgFileConfigCheckRequest + temp + "AA")).Result;
+                var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.CfgFileConfigCheckRequest + cmd + "AA")).Result;
                 DataRecieved_Parse(rs.Data);
                 int times = 10;
                 while (times-- > 0)
@@ -1107,8 +1092,7 @@ namespace TorvaRix
             Payload = DordaRelHelper.AddFCS(Payload);
             var rs = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.WriteRequest + Payload + "AA")).Result;
             DataRecieved_Parse(rs.Data);
-            string s = "";
-            return s;
+            return "";
         }
 
         /// <summary>
@@ -1250,7 +1234,7 @@ namespace TorvaRix
                 Utils.SaveTheFile(byteReader, path);
                 return 0;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // Any error, such as a bad path, gives 2, which CfgDevice maps to code 8.
                 return 2;
@@ -1298,10 +1282,9 @@ namespace TorvaRix
                 // Fraction to milliseconds, e.g. a fraction of 0x80000000 adds 500 ms.
                 var milliseconds = (intPart * 1000) + ((fractPart * 1000) / 0x100000000L);
                 networktime = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((long)milliseconds);
-                var ntptime = DateTime.UtcNow;
                 return networktime;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Console.WriteLine("connect to ntpServer:ntp.ntsc.ac.cn failed");
                 return DateTime.UtcNow;

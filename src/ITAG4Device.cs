@@ -107,7 +107,7 @@ namespace TorvaRix
         {
             // First two hex characters of page 4 row 0; isFileCfgAllowed and CanProgram both
             // branch on this value.
-            get { int temp = DordaRelCommon.ListHelper.IntPause(DordaRelCommon.ListHelper.SubStringEx(GetValue(4, 0), 0, 2), System.Globalization.NumberStyles.HexNumber); return temp; }
+            get { return DordaRelCommon.ListHelper.IntPause(DordaRelCommon.ListHelper.SubStringEx(GetValue(4, 0), 0, 2), System.Globalization.NumberStyles.HexNumber); }
         }
         public int? OverallAlarmStatus
         {
@@ -199,7 +199,7 @@ namespace TorvaRix
                     ProductName.Trim();
                 return true;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Reset();
                 return false;
@@ -251,7 +251,7 @@ namespace TorvaRix
                 if (AllData[ReceiveKey].StartsWith("55"))
                     res = true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 res = false;
             }
@@ -390,8 +390,6 @@ namespace TorvaRix
         {
             try
             {
-                string tempa = "1,2,3";
-                string[] tempb = tempa.Split(',');
                 foreach (var tempaaa in _WriteRowDataAllData)
                 {
                     // Keys are WriteRequest + four hex digits of page + two of row, so the page is
@@ -524,9 +522,8 @@ namespace TorvaRix
                 // The six reply bytes are years since 2000, then month, day, hour, minute and
                 // second. Out-of-range values make the DateTime constructor throw, which leads to
                 // the retry path.
-                DateTime devicetime = new DateTime(2000 + tempaa[0], (int)tempaa[1], (int)tempaa[2], (int)tempaa[3], (int)tempaa[4], (int)tempaa[5]);
+                DateTime devicetime = new DateTime(2000 + tempaa[0], tempaa[1], tempaa[2], tempaa[3], tempaa[4], tempaa[5]);
                 DateTime servertime = DateTime.UtcNow;
-                TimeSpan temp = devicetime - servertime;
                 // Passes only when the device clock is strictly within 60 seconds of
                 // DateTime.UtcNow on either side, so a device 61 s fast fails.
                 if (devicetime < servertime.AddSeconds(60) && devicetime > servertime.AddSeconds(-60))
@@ -593,12 +590,11 @@ namespace TorvaRix
                     return false;
 
                 byte[] tempaa = Utils.HexToByte(AllData[ReceiveKey]);
-                DateTime devicetime = new DateTime(2000 + tempaa[0], (int)tempaa[1], (int)tempaa[2], (int)tempaa[3], (int)tempaa[4], (int)tempaa[5]);
+                DateTime devicetime = new DateTime(2000 + tempaa[0], tempaa[1], tempaa[2], tempaa[3], tempaa[4], tempaa[5]);
                 // Compares against GetNetworkTime rather than the PC clock. GetNetworkTime falls
                 // back to DateTime.UtcNow when the server is unreachable, so a failed lookup turns
                 // this into a check against the local clock.
                 DateTime servertime = GetNetworkTime();
-                TimeSpan temp = devicetime - servertime;
                 // The tolerance here is strictly under 3 seconds either way, much tighter than the
                 // 60 seconds in CheckingRTCC.
                 if (devicetime < servertime.AddSeconds(3) && devicetime > servertime.AddSeconds(-3))
@@ -608,7 +604,7 @@ namespace TorvaRix
 
                 return false;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any exception, including an impossible date in the reply, is retried; the last
                 // attempt returns false with no error detail.
@@ -629,7 +625,6 @@ namespace TorvaRix
 
         public string GetTempValue(int TemperatureNum, int Length, bool isload)
         {
-            string res = "";
             string ReceiveKey = PDFCmd.ReadTempValueResponse + TemperatureNum.ToString("X4") + Length.ToString("X2");
             if (!AllData.ContainsKey(ReceiveKey))
             {
@@ -686,7 +681,7 @@ namespace TorvaRix
                 }
             }
             else
-                return res;
+                return "";
         }
         /// <summary>
         /// Joins rows 0 to 7 of a page. A row that could not be read adds an empty string, so the
@@ -765,12 +760,10 @@ namespace TorvaRix
         /// </summary>
         public string GetWriteValue(int page, int row, int trytimes)
         {
-            string res = "";
             string ReceiveKey = PDFCmd.WriteRequest + page.ToString("X4") + row.ToString("X2");
             if (!_WriteRowDataAllData.ContainsKey(ReceiveKey))
             {
-                string Data = GetValue(page, row);
-                return Data;
+                return GetValue(page, row);
             }
             else
             {
@@ -808,7 +801,6 @@ namespace TorvaRix
                 SendDataAllData[ReadRequestKey] = PDFCmd.ReadRequest + SendData + "AA";
             }
             //超时处理
-            string res;
             string ReceiveKey = PDFCmd.ReadResponse + Utils.IntToHexString(pageNo, 2) + Utils.IntToHexString(row, 1);
             // Polls up to 1000 times at 1 ms for the reply key. The return value is always empty,
             // so callers read the row from AllData.
@@ -828,8 +820,7 @@ namespace TorvaRix
                 }
             }
 
-            res = "";
-            return res;
+            return "";
         }
 
 
@@ -961,7 +952,7 @@ namespace TorvaRix
                         res = true;
                 }
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 res = false;
             }
@@ -1037,12 +1028,10 @@ namespace TorvaRix
             }
             if (!AllData.ContainsKey(ReceiveKey))
             {
-                string AllData_Data = Utils.IntToHexString(0, 32);
-                AllData_Data = cmd;
                 // The payload is exactly cmd, with no FCS added, between the check command prefix
                 // and the AA trailer. CfgDevice passes 55, 5501 or an empty string, and
                 // CompareToServerTime passes 56.
-                byte[] data = this.UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.CfgFileConfigCheckRequest + AllData_Data + "AA")).Result.Data;
+                byte[] data = this.UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.CfgFileConfigCheckRequest + cmd + "AA")).Result.Data;
                 DataRecieved_Parse(data);
 
                 int times = 10;
@@ -1098,8 +1087,7 @@ namespace TorvaRix
             SendData = DordaRelHelper.AddFCS(SendData);
             byte[] data = this.UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.WriteRequest + SendData + "AA")).Result.Data;
             DataRecieved_Parse(data);
-            string result = "";
-            return result;
+            return "";
         }
 
         public bool SetValue(int page, int row, int index, int length, string value)
@@ -1223,7 +1211,7 @@ namespace TorvaRix
                 string fileName = "te.cfg";
                 // Disk is joined to te.cfg exactly as given, so it must already end with a path
                 // separator.
-                string diskPath = Disk + @"" + fileName;
+                string diskPath = Disk + fileName;
 
                 FileInfo fi1 = new System.IO.FileInfo(diskPath);
                 // An existing file gets its creation time set to the local current time before
@@ -1237,7 +1225,7 @@ namespace TorvaRix
 
                 return true;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 // Any exception, such as a missing drive, results in false.
                 return false;
@@ -1304,13 +1292,9 @@ namespace TorvaRix
                 // the device time and DateTime.UtcNow.
                 dateTime = new DateTime(1900, 1, 1, 0, 0, 0, DateTimeKind.Utc).AddMilliseconds((long)milliseconds);
 
-                DateTime localTimeDateTime = dateTime.ToLocalTime();
-
-                DateTime local = DateTime.UtcNow;
-                DateTime tempL = local.ToLocalTime();
                 return dateTime;
             }
-            catch (Exception e)
+            catch (Exception)
             {
                 Console.WriteLine("connect to ntpServer:" + "ntp.ntsc.ac.cn" + " failed");
                 return DateTime.UtcNow;
@@ -1563,9 +1547,6 @@ namespace TorvaRix
         /// </summary>
         private bool ReadDone = false;
 
-        private int TemperatureNum = 0;
-        private int TemperatureLength = 0;
-
         private bool _ConnectCompleted = false;
         /// <summary>
         /// Each factory row is addressed by the byte offset index * 32, written as two hex digits,
@@ -1586,6 +1567,5 @@ namespace TorvaRix
             return msg;
         }
         volatile bool isread = false;
-        int temppoints = 0;
     }
 }

@@ -422,10 +422,6 @@ namespace TorvaRix
             try
             {
                 #region NewDoWrite
-                string status = "1,2,3";
-
-                string[] statusStr = status.Split(',');
-
                 //根据pagenumber和row获取对应value值，写入对象中
                 foreach (KeyValuePair<string, string> pair in _WriteRowDataAllData)
                 {
@@ -492,7 +488,6 @@ namespace TorvaRix
                     }
                 }
 
-                string strKey_res = "";
                 // Success needs, in this order, matching echoes, a device clock within 3 s of UTC
                 // (with up to three retries) and a configuration acknowledgement. Short-circuiting
                 // skips both device queries once the echoes have failed.
@@ -520,7 +515,7 @@ namespace TorvaRix
                 }
                 #endregion
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 // After an exception the reply caches are cleared and the method calls itself with
                 // one try fewer, sending the staged rows again. It returns 0 only when no tries
@@ -599,7 +594,6 @@ namespace TorvaRix
                     DateTime deviceTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                     DateTime GreenWichTimeNow = DateTime.UtcNow;
 
-                    TimeSpan ts = deviceTime - GreenWichTimeNow;
                     // Both bounds are strict: a device at 12:00:02 against UTC 12:00:00 passes,
                     // but exactly 3 s apart fails.
                     if (deviceTime < GreenWichTimeNow.AddSeconds(3) && deviceTime > GreenWichTimeNow.AddSeconds(-3))
@@ -647,7 +641,6 @@ namespace TorvaRix
         }
         public string GetTempValue(int TemperatureNum, int Length, bool isload)
         {
-            string strValue = "";
             string strKey = PDFCmd.ReadTempValueResponse + TemperatureNum.ToString("X4") + Length.ToString("X2");
 
             if (!AllData.ContainsKey(strKey))
@@ -707,7 +700,7 @@ namespace TorvaRix
                 }
             }
             else
-                return strValue;
+                return "";
         }
 
         public string GetValue(int page)
@@ -848,8 +841,7 @@ namespace TorvaRix
                     Thread.Sleep(1);
                 }
             }
-            string strValue = "";
-            return strValue;
+            return "";
         }
 
         public bool StopRecord()
@@ -927,8 +919,7 @@ namespace TorvaRix
             byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.WriteRequest + strSend + "AA")).Result.Data;
             DataRecieved_Parse(datas);
 
-            string result = "";
-            return result;
+            return "";
         }
 
         public bool SetValue(int page, int row, int index, int length, string value)
@@ -1040,8 +1031,7 @@ namespace TorvaRix
             get
             {
                 // The run status is the first byte of page 4 row 0.
-                int TypeRu = ListHelper.IntPause(ListHelper.SubStringEx(GetValue(4, 0), 0, 2), NumberStyles.HexNumber);
-                return TypeRu;
+                return ListHelper.IntPause(ListHelper.SubStringEx(GetValue(4, 0), 0, 2), NumberStyles.HexNumber);
             }
         }
         public bool isFileCfgAllowed {
@@ -1116,9 +1106,7 @@ namespace TorvaRix
         /// <returns></returns>
         public bool CloseCalibration()
         {
-            bool res = false;
-
-            return res;
+            return false;
         }
         /// <summary>
         /// 校验提醒
@@ -1126,9 +1114,7 @@ namespace TorvaRix
         /// <returns></returns>
         public bool CalibrationReminder(DateTime CalibrationDate, int CalibrationValidPeriod)
         {
-            bool res = false;
-
-            return res;
+            return false;
         }
 
         /// <summary>
@@ -1213,11 +1199,9 @@ namespace TorvaRix
             {
                 //发送数据
 
-                string send = Utils.IntToHexString(0, 32);
-                // The caller's code string replaces the zero body entirely and is sent without a
-                // frame check sequence. CfgDevice and CompareToServerTime pass "55" or "56".
-                send = cmd;
-                byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.CfgFileConfigCheckRequest + send + "AA")).Result.Data;
+                // The caller's code string is the whole body and is sent without a frame check
+                // sequence. CfgDevice and CompareToServerTime pass "55" or "56".
+                byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.CfgFileConfigCheckRequest + cmd + "AA")).Result.Data;
                 DataRecieved_Parse(datas);
 
                 //超时
@@ -1477,7 +1461,7 @@ namespace TorvaRix
                         // reported as ErrorApplyingConfigurationProfile.
                         var TempData = (TempodData)Device_Connected.Data;
                         var ConfigTime = TempData.ConfigTime;       // Get the time when device apply configuration data
-                        if (Math.Abs(WriteTime.Subtract(ConfigTime).TotalSeconds) > (double)3)
+                        if (Math.Abs(WriteTime.Subtract(ConfigTime).TotalSeconds) > 3)
                         {
                             comResObject.ErrorMes = ErrorMessage.TempodOldVersionConfigurationTimeError;
                         }
@@ -1535,9 +1519,6 @@ namespace TorvaRix
         /// and the calling thread spins on it.
         /// </summary>
         volatile bool isread = false;
-        private static double d = 2.78;
-
-        int temppoints = 0;
 
         public bool FactoryInit(IDevice ConnectDevice, string s, string d,string u)
         {
@@ -1679,8 +1660,5 @@ namespace TorvaRix
         /// disconnectDevice clears it.
         /// </summary>
         bool ReadDone = false;
-
-        private int TemperatureNum = 0;
-        private int TemperatureLength = 0;
     }
 }
