@@ -1349,7 +1349,7 @@ namespace TorvaRix
                                 // 22; otherwise it returns 0 at once.
                                 if (Math.Abs((mytimeUtc - nett).TotalSeconds) > 10)
                                 {
-                                    res = 22;
+                                    res = (int)ErrorMessage.TimeDifferenceFound;
                                     CfgFileConfigCheck(FMI4, out fr);
                                     return res;
                                 }
@@ -1367,7 +1367,7 @@ namespace TorvaRix
                     trytimes--;
                     if (trytimes == 0)
                     {
-                        res = 21;
+                        res = (int)ErrorMessage.InternetConnectionError;
                         CfgFileConfigCheck(FMI4, out fr);
                         return res;
                     }

@@ -1383,7 +1383,7 @@ namespace TorvaRix
                                     // A gap of more than 10 s between server and local UTC returns
                                     // 22. Within 10 s, 0 is returned at once and no further
                                     // servers are asked.
-                                    return tempres = 22;
+                                    return tempres = (int)ErrorMessage.TimeDifferenceFound;
                                 }
                                 else
                                 {
@@ -1402,7 +1402,7 @@ namespace TorvaRix
                     if (times == 0)
                     {
                         this.CfgFileConfigCheck(cmd, out fr);
-                        return tempres = 21;
+                        return tempres = (int)ErrorMessage.InternetConnectionError;
                     }
                 }
             }
@@ -1417,7 +1417,7 @@ namespace TorvaRix
             // or 5, and all other models can always be programmed.
             if (Enum.TryParse(ProductName.Replace(" ", "_"), true, out Common.DeviceField.NoReuseDevice NoReuseDevice))
             {
-                if (RunStatus != 4 && RunStatus != 5)
+                if (RunStatus != (int)Common.DeviceField.NoReuseDeviceStatus.Recording && RunStatus != (int)Common.DeviceField.NoReuseDeviceStatus.Stopped)
                 { return true; }
                 else return false;
             }

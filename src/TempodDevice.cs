@@ -1266,7 +1266,7 @@ namespace TorvaRix
             int result = 0;
             int NTPtry = 9;
             string errCode = "56";
-            fr = 0;
+            fr = FailReason.None;
             DateTime NTPDateTime;
             string[] NTPHosts = { "time-c.nist.gov", "time-d.nist.gov", "nist1-macon.macon.ga.us", "wolfnisttime.com", "nist.netservicesgroup.com", "nisttime.carsoncity.k12.mi.us", "nist1-lnk.binary.net", "wwv.nist.gov", "time.nist.gov", "utcnist.colorado.edu", "utcnist2.colorado.edu", "nist-time-server.eoni.com", "nist-time-server.eoni.com" };
             System.Random rnd = new Random();
@@ -1311,7 +1311,7 @@ namespace TorvaRix
                                 // In both cases the first healthy server decides.
                                 if (Math.Abs((dt - NTPDateTime).TotalSeconds) > 10)
                                 {
-                                    result = 22;
+                                    result = (int)ErrorMessage.TimeDifferenceFound;
                                 }
                                 return result; // success.
                             }
@@ -1326,7 +1326,7 @@ namespace TorvaRix
                     if (NTPtry == 0)
                     {
                         CfgFileConfigCheck(errCode, out fr);
-                        result = 21;//NTP服务器 failed to connect to ntp times
+                        result = (int)ErrorMessage.InternetConnectionError;//NTP服务器 failed to connect to ntp times
                         return result;
                     }
                 }
@@ -1338,10 +1338,10 @@ namespace TorvaRix
 
         public void CfgDevice(int trytimes, IDevice Device_Connected, byte[] byteReader, ref ComResObject comResObject, bool? NtpCheckRes)
         {
-            // The firmware threshold is 1.6 for device ID 531 and 2.7 otherwise. The comparison is
-            // strict, so "27" (2.7) takes the older path and "28" (2.8) takes the newer path with
-            // device notifications.
-            double TempodDeviceVersion2_7 = Device_Connected.DeviceID == 531 ? 1.6 : 2.7;
+            // The firmware threshold is Tempod90sVersion (1.6) for a Tempod 90S and TempodVersion
+            // (2.7) otherwise. The comparison is strict, so "27" (2.7) takes the older path and
+            // "28" (2.8) takes the newer path with device notifications.
+            double TempodDeviceVersion2_7 = Device_Connected.DeviceID == (int)DeviceField.NoReuseDevice.Tempod_90S ? DeviceField.Tempod90sVersion : DeviceField.TempodVersion;
 
             string errCode = "55";
             double FwversionCompare = Device_Connected.FirmwareVersionCompare;
@@ -1371,7 +1371,7 @@ namespace TorvaRix
             {
                 if (FwversionCompare > TempodDeviceVersion2_7)
                 {
-                    FailReason fr = 0;
+                    FailReason fr = FailReason.None;
                     // Newer firmware is asked to confirm the file with code "55". TransferFail and
                     // ContentNoneSense map to distinct errors, and any other failure returns
                     // without setting an error.
@@ -1420,7 +1420,7 @@ namespace TorvaRix
                 {
                     if (FwversionCompare > TempodDeviceVersion2_7)
                     {
-                        FailReason fr = 0;
+                        FailReason fr = FailReason.None;
                         CfgFileConfigCheck(errCode, out fr);
                     }
                 }
@@ -1504,7 +1504,7 @@ namespace TorvaRix
             // programming; every other product can always be programmed.
             if (Enum.TryParse(ProductName.Replace(" ", "_"), out noReuseDevice))
             {
-                if (RunStatus == 4 || RunStatus == 5)
+                if (RunStatus == (int)DeviceField.NoReuseDeviceStatus.Recording || RunStatus == (int)DeviceField.NoReuseDeviceStatus.Stopped)
                     res = false;
             }
             return res;

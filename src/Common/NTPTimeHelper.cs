@@ -76,12 +76,12 @@ namespace TorvaRix.Common
                     // An exception on the last host returns 21 at once, while a timeout on the
                     // last host falls through to the null check below.
                     if (i == HostArray.Length - 1)
-                        return 21;
+                        return (int)ErrorMessage.InternetConnectionError;
 
                 }
             }
             if (!ntpResult.HasValue)
-                return 21;
+                return (int)ErrorMessage.InternetConnectionError;
             // ReceivedAt is the local time the reply arrived, so the difference is the local
             // clock's offset. Duration drops the sign: a clock 12 seconds behind gives 12 seconds,
             // over the 9-second limit, and returns 22, while 5 seconds either way returns 0.
@@ -89,7 +89,7 @@ namespace TorvaRix.Common
             if (diffTime.Duration() <= TimeError.Duration())
                 return 0;
             else
-                return 22;
+                return (int)ErrorMessage.TimeDifferenceFound;
         }
         public static DateTime GetNTPtime()
         {
