@@ -41,7 +41,7 @@ namespace TorvaRix
         /// Returns nothing, so its outcome is reported only by updating the ComResObject passed by
         /// ref.
         /// </summary>
-        void CfgDevice(int trytimes, IDevice ConnectDevice, byte[] byteReader, ref Common.ComResObject comResObject, bool? _tFlag);
+        void CfgDevice(int trytimes, IDevice ConnectDevice, byte[] byteReader, ref Common.ComResObject comResObject, bool? NtpCheckRes);
         bool isConnectCompleted { get; }
         double Schedule { get; }
         string QModel { get; }
@@ -62,7 +62,7 @@ namespace TorvaRix
         DateTime CalibrationDate { get; }
         int CalibrationValidPeriod { get; }
         bool IsOriginalCalibration { get; }
-        bool FactoryInit(IDevice ConnectDevice, string s, string d, string u);
+        bool FactoryInit(IDevice ConnectDevice, string serialNumber, string model, string tripNo);
     }
 
 }

@@ -463,20 +463,20 @@ namespace TorvaRix
                     // The key is WriteRequest plus four hex digits of page and two of row, so page
                     // and row are parsed from index 6 and 10, which assumes a six-character
                     // WriteRequest.
-                    int x = Convert.ToInt32(mydata.Key.Substring(6, 4), 16);
-                    int y = Convert.ToInt32(mydata.Key.Substring(10, 2), 16);
-                    WriteRow(x, y, mydata.Value);
+                    int pagenum = Convert.ToInt32(mydata.Key.Substring(6, 4), 16);
+                    int rownum = Convert.ToInt32(mydata.Key.Substring(10, 2), 16);
+                    WriteRow(pagenum, rownum, mydata.Value);
                     // After each row, waits up to 10000 polls of 10 ms for the echo with the same
                     // page and row to reach ReceiveAllData before moving on.
-                    string strhh = PDFCmd.WriteResponse + x.ToString("X4") + y.ToString("X2");
-                    if (!ReceiveAllData.ContainsKey(strhh))
+                    string key = PDFCmd.WriteResponse + pagenum.ToString("X4") + rownum.ToString("X2");
+                    if (!ReceiveAllData.ContainsKey(key))
                     {
                         int times = 10000;
                         while (times-- > 0)
                         {
                             lock (_lock)
                             {
-                                if (ReceiveAllData.ContainsKey(strhh))
+                                if (ReceiveAllData.ContainsKey(key))
                                 {
                                     break;
                                 }
@@ -495,10 +495,10 @@ namespace TorvaRix
                 {
                     int pagenum = Convert.ToInt32(mydata.Key.Substring(6, 4), 16);
                     int rownum = Convert.ToInt32(mydata.Key.Substring(10, 2), 16);
-                    string sss = PDFCmd.WriteResponse + pagenum.ToString("X4") + rownum.ToString("X2");
-                    if (ReceiveAllData.ContainsKey(sss))
+                    string key = PDFCmd.WriteResponse + pagenum.ToString("X4") + rownum.ToString("X2");
+                    if (ReceiveAllData.ContainsKey(key))
                     {
-                        if (mydata.Value == ReceiveAllData[sss])
+                        if (mydata.Value == ReceiveAllData[key])
                         {
                             isequels = true;
                         }
@@ -578,16 +578,16 @@ namespace TorvaRix
                     }
                 }
                 // A reply starting with "00" is rejected.
-                bool isBaster = AllData[key].StartsWith("00");
-                if (isBaster) return false;
+                bool isClockError = AllData[key].StartsWith("00");
+                if (isClockError) return false;
                 byte[] bytes = Utils.HexToByte(AllData[key]);
                 // Reply bytes 0 to 5 are year after 2000, month, day, hour, minute and second; a
                 // byte out of range throws and triggers a retry.
-                DateTime startTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
+                DateTime deviceTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                 DateTime currenttime = DateTime.UtcNow;
                 // Passes only within 60 seconds of the PC's UTC clock, e.g. device 12:00:30
                 // against PC 12:00:00 passes, 12:01:30 fails.
-                if (startTime < currenttime.AddSeconds(60) && startTime > currenttime.AddSeconds(-60))
+                if (deviceTime < currenttime.AddSeconds(60) && deviceTime > currenttime.AddSeconds(-60))
                 {
                     return true;
                 }
@@ -637,12 +637,12 @@ namespace TorvaRix
                         Thread.Sleep(100);
                     }
                 }
-                bool isBaster = AllData[key].StartsWith("00");
-                if (isBaster) return false;
+                bool isClockError = AllData[key].StartsWith("00");
+                if (isClockError) return false;
                 byte[] bytes = Utils.HexToByte(AllData[key]);
-                DateTime startTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
+                DateTime deviceTime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                 DateTime currenttime = GetNetworkTime();
-                if (startTime < currenttime.AddSeconds(3) && startTime > currenttime.AddSeconds(-3))
+                if (deviceTime < currenttime.AddSeconds(3) && deviceTime > currenttime.AddSeconds(-3))
                 {
                     return true;
                 }
@@ -1177,10 +1177,10 @@ namespace TorvaRix
         /// 8配置文件保存失败;
         /// 9RTCC对时失败;
         /// 6CFG文件配置检测失败</returns>
-        public int CfgDevice(int trytimes, IDevice Device_Connected, byte[] byteReader, ref ComResObject comResObject, bool? _tFlag)
+        public int CfgDevice(int trytimes, IDevice Device_Connected, byte[] byteReader, ref ComResObject comResObject, bool? NtpCheckRes)
         {
             int res = 0;
-            string FMI2 = "";
+            string cmd = "";
 
 
             // Every step below runs even if an earlier one fails, and a later failure overwrites
@@ -1200,15 +1200,15 @@ namespace TorvaRix
             // CfgFileConfigCheck.
             if (CheckingRTCC())
             {
-                FMI2 = "55";
+                cmd = "55";
             }
             else
             {
-                FMI2 = "56";
+                cmd = "56";
                 res = 9;
             }
             FailReason fr;
-            if (CfgFileConfigCheck(FMI2, out fr))
+            if (CfgFileConfigCheck(cmd, out fr))
             {
             }
             else{
@@ -1303,7 +1303,7 @@ namespace TorvaRix
             int res = 0;
             // Counts exceptions, not servers: only a throw decrements it.
             int trytimes = 9; //number of servers tried
-            string FMI4 = "56";
+            string cmd = "56";
             fr = FailReason.Success;
             string[] TimeServers = new string[] { "time-c.nist.gov","time-d.nist.gov", "nist1-macon.macon.ga.us",
                     "wolfnisttime.com", "nist.netservicesgroup.com", "nisttime.carsoncity.k12.mi.us",
@@ -1350,7 +1350,7 @@ namespace TorvaRix
                                 if (Math.Abs((mytimeUtc - nett).TotalSeconds) > 10)
                                 {
                                     res = (int)ErrorMessage.TimeDifferenceFound;
-                                    CfgFileConfigCheck(FMI4, out fr);
+                                    CfgFileConfigCheck(cmd, out fr);
                                     return res;
                                 }
                                 else
@@ -1368,7 +1368,7 @@ namespace TorvaRix
                     if (trytimes == 0)
                     {
                         res = (int)ErrorMessage.InternetConnectionError;
-                        CfgFileConfigCheck(FMI4, out fr);
+                        CfgFileConfigCheck(cmd, out fr);
                         return res;
                     }
                 }
@@ -1378,7 +1378,7 @@ namespace TorvaRix
             return res;
         }
 
-        public bool FactoryInit(IDevice ConnectDevice, string s, string d, string u)
+        public bool FactoryInit(IDevice ConnectDevice, string serialNumber, string model, string tripNo)
         {
             return false;
         }

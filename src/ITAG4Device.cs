@@ -390,14 +390,14 @@ namespace TorvaRix
         {
             try
             {
-                foreach (var tempaaa in _WriteRowDataAllData)
+                foreach (var pair in _WriteRowDataAllData)
                 {
                     // Keys are WriteRequest + four hex digits of page + two of row, so the page is
                     // read at offset 6 and the row at offset 10; this holds only while the prefix
                     // is six characters long. A key ending in 000302 gives page 3, row 2.
-                    int pageno = Convert.ToInt32(tempaaa.Key.Substring(6, 4), 16);
-                    int rowno = Convert.ToInt32(tempaaa.Key.Substring(10, 2), 16);
-                    WriteRow(pageno, rowno, tempaaa.Value);
+                    int pageno = Convert.ToInt32(pair.Key.Substring(6, 4), 16);
+                    int rowno = Convert.ToInt32(pair.Key.Substring(10, 2), 16);
+                    WriteRow(pageno, rowno, pair.Value);
                     string ReceiveKey = PDFCmd.WriteResponse + pageno.ToString("X4") + rowno.ToString("X2");
                     // Waits up to 10000 polls of 10 ms (about 100 s) for this row's echo to appear
                     // in ReceiveAllData before moving to the next row.
@@ -424,14 +424,14 @@ namespace TorvaRix
                 // Every staged row must have an echo equal to its staged value, and the first
                 // missing or different echo fails the whole write. With nothing staged, temp stays
                 // false and the method returns -1.
-                foreach (var tempaaa in _WriteRowDataAllData)
+                foreach (var pair in _WriteRowDataAllData)
                 {
-                    int pageno = Convert.ToInt32(tempaaa.Key.Substring(6, 4), 16);
-                    int rowno = Convert.ToInt32(tempaaa.Key.Substring(10, 2), 16);
+                    int pageno = Convert.ToInt32(pair.Key.Substring(6, 4), 16);
+                    int rowno = Convert.ToInt32(pair.Key.Substring(10, 2), 16);
                     string ReceiveKey = PDFCmd.WriteResponse + pageno.ToString("X4") + rowno.ToString("X2");
                     if (ReceiveAllData.ContainsKey(ReceiveKey))
                     {
-                        if (tempaaa.Value == ReceiveAllData[ReceiveKey])
+                        if (pair.Value == ReceiveAllData[ReceiveKey])
                         {
                             temp = true;
                         }
@@ -518,11 +518,11 @@ namespace TorvaRix
                     return false;
                 }
 
-                byte[] tempaa = Utils.HexToByte(AllData[ReceiveKey]);
+                byte[] bytes = Utils.HexToByte(AllData[ReceiveKey]);
                 // The six reply bytes are years since 2000, then month, day, hour, minute and
                 // second. Out-of-range values make the DateTime constructor throw, which leads to
                 // the retry path.
-                DateTime devicetime = new DateTime(2000 + tempaa[0], tempaa[1], tempaa[2], tempaa[3], tempaa[4], tempaa[5]);
+                DateTime devicetime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                 DateTime servertime = DateTime.UtcNow;
                 // Passes only when the device clock is strictly within 60 seconds of
                 // DateTime.UtcNow on either side, so a device 61 s fast fails.
@@ -589,8 +589,8 @@ namespace TorvaRix
                 if (res)
                     return false;
 
-                byte[] tempaa = Utils.HexToByte(AllData[ReceiveKey]);
-                DateTime devicetime = new DateTime(2000 + tempaa[0], tempaa[1], tempaa[2], tempaa[3], tempaa[4], tempaa[5]);
+                byte[] bytes = Utils.HexToByte(AllData[ReceiveKey]);
+                DateTime devicetime = new DateTime(2000 + bytes[0], bytes[1], bytes[2], bytes[3], bytes[4], bytes[5]);
                 // Compares against GetNetworkTime rather than the PC clock. GetNetworkTime falls
                 // back to DateTime.UtcNow when the server is unreachable, so a failed lookup turns
                 // this into a check against the local clock.
@@ -832,7 +832,7 @@ namespace TorvaRix
             string tempinstruction = tempdata.Substring(0, 4);
             string temp1instruction = tempdata.Substring(0, 2);
             string tempreceiveKey = "";
-            string tempdataKey = "";
+            string tempdataValue = "";
 
             switch (tempinstruction)
             {
@@ -840,47 +840,47 @@ namespace TorvaRix
                 // in AllData; a repeated key overwrites the earlier payload.
                 case "68AB":
                     tempreceiveKey = tempdata.Substring(0, 12);
-                    tempdataKey = tempdata.Substring(12, 64);
+                    tempdataValue = tempdata.Substring(12, 64);
                     lock (_lock)
                     {
-                        AllData[tempreceiveKey] = tempdataKey;
+                        AllData[tempreceiveKey] = tempdataValue;
                     }
                     break;
                 // Same split as the branch above, but filed in ReceiveAllData, the list that
                 // NewDoWrite checks for echoes of written rows.
                 case "6856":
                     tempreceiveKey = tempdata.Substring(0, 12);
-                    tempdataKey = tempdata.Substring(12, 64);
+                    tempdataValue = tempdata.Substring(12, 64);
                     lock (_lock)
                     {
-                        ReceiveAllData[tempreceiveKey] = tempdataKey;
+                        ReceiveAllData[tempreceiveKey] = tempdataValue;
                     }
                     break;
                 // Uses a 10-character key and a 68-character payload.
                 case "68C3":
                     tempreceiveKey = tempdata.Substring(0, 10);
-                    tempdataKey = tempdata.Substring(10, 68);
+                    tempdataValue = tempdata.Substring(10, 68);
                     lock (_lock)
                     {
-                        AllData[tempreceiveKey] = tempdataKey;
+                        AllData[tempreceiveKey] = tempdataValue;
                     }
                     break;
                 // Uses an 8-character key and a 12-character payload, which is 6 bytes.
                 case "68C1":
                     tempreceiveKey = tempdata.Substring(0, 8);
-                    tempdataKey = tempdata.Substring(8, 12);
+                    tempdataValue = tempdata.Substring(8, 12);
                     lock (_lock)
                     {
-                        AllData[tempreceiveKey] = tempdataKey;
+                        AllData[tempreceiveKey] = tempdataValue;
                     }
                     break;
                 // The four-character prefix alone is the key, followed by a 76-character payload.
                 case "6838":
                     tempreceiveKey = tempdata.Substring(0, 4);
-                    tempdataKey = tempdata.Substring(4, 76);
+                    tempdataValue = tempdata.Substring(4, 76);
                     lock (_lock)
                     {
-                        AllData[tempreceiveKey] = tempdataKey;
+                        AllData[tempreceiveKey] = tempdataValue;
                     }
                     break;
             }
@@ -891,10 +891,10 @@ namespace TorvaRix
             if (temp1instruction == "66")
             {
                 tempreceiveKey = tempdata.Substring(0, 8);
-                tempdataKey = tempdata.Substring(8, 120);
+                tempdataValue = tempdata.Substring(8, 120);
                 lock (_lock)
                 {
-                    AllData.Add(tempreceiveKey, tempdataKey);
+                    AllData.Add(tempreceiveKey, tempdataValue);
                 }
             }
         }
@@ -1311,14 +1311,14 @@ namespace TorvaRix
             return
                 (uint)(((x & 0x000000ff) << 24) + ((x & 0x0000ff00) << 8) + ((x & 0x00ff0000) >> 8) + ((x & 0xff000000) >> 24));
         }
-        [Obsolete("use NTPHelper.LocalVsNTPcheck instead")]
+        [Obsolete("use NTPTimeHelper.LocalVsNTPcheck instead")]
         public int CompareToServerTime(out FailReason fr)
         {
             int tempres = 0;
             int times = 9;
             string cmd = "56";
             fr = FailReason.None;
-            DateTime devicetime;
+            DateTime servertime;
 
             string[] servers = {
                                     "time-c.nist.gov",
@@ -1371,14 +1371,14 @@ namespace TorvaRix
                                 //day=[10011];[yy-mm-dd]utc;[hh:mm:ss]06
                                 string[] ss2 = ss[2].Split(':');
                                 // The two-digit year is offset by 2000. The time parsed is the
-                                // server's UTC time, held in devicetime despite its name.
-                                devicetime = new DateTime(Convert.ToInt32(ss1[0]) + 2000, Convert.ToInt32(ss1[1]), Convert.ToInt32(ss1[2]), Convert.ToInt32(ss2[0]), Convert.ToInt32(ss2[1]), Convert.ToInt32(ss2[2]));
+                                // server's UTC time.
+                                servertime = new DateTime(Convert.ToInt32(ss1[0]) + 2000, Convert.ToInt32(ss1[1]), Convert.ToInt32(ss1[2]), Convert.ToInt32(ss2[0]), Convert.ToInt32(ss2[1]), Convert.ToInt32(ss2[2]));
 
                                 //UTC
-                                DateTime servertime = DateTime.UtcNow;
+                                DateTime localtime = DateTime.UtcNow;
 
                                 //秒级比较
-                                if (Math.Abs((servertime - devicetime).TotalSeconds) > 10)
+                                if (Math.Abs((localtime - servertime).TotalSeconds) > 10)
                                 {
                                     // A gap of more than 10 s between server and local UTC returns
                                     // 22. Within 10 s, 0 is returned at once and no further

@@ -240,9 +240,9 @@ namespace TorvaRix
             {
                 if (!AllData.ContainsKey(strKey))
                 {
-                    string rtccCmd = Utils.IntToHexString(0, 32);
-                    rtccCmd = DordaRelHelper.AddFCS(rtccCmd);
-                    byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ConfigurationRequest + rtccCmd + "AA")).Result.Data;
+                    string send = Utils.IntToHexString(0, 32);
+                    send = DordaRelHelper.AddFCS(send);
+                    byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ConfigurationRequest + send + "AA")).Result.Data;
                     DataRecieved_Parse(datas);
 
                     int waitTimeout = 100;
@@ -648,14 +648,14 @@ namespace TorvaRix
                 // The request is sent and its reply parsed, then recorded in SendDataAllData under
                 // the request key, and only if it is not already recorded, so repeated calls send
                 // no duplicates.
-                string Strcrccheck = Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1) + Utils.IntToHexString(0, 60);
+                string strSend = Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1) + Utils.IntToHexString(0, 60);
                 string str = PDFCmd.ReadTempValueRequest + Utils.IntToHexString(TemperatureNum, 2) + Utils.IntToHexString(Length, 1);
 
                 if (!SendDataAllData.ContainsKey(str))
                 {
-                    byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadTempValueRequest + Strcrccheck)).Result.Data;
+                    byte[] datas = UsbDevice.WriteAndReadAsync(Utils.HexToByte(PDFCmd.ReadTempValueRequest + strSend)).Result.Data;
                     DataRecieved_Parse(datas);
-                    SendDataAllData[str] = PDFCmd.ReadTempValueRequest + Strcrccheck;
+                    SendDataAllData[str] = PDFCmd.ReadTempValueRequest + strSend;
                 }
 
                 if (isload)
@@ -1260,7 +1260,7 @@ namespace TorvaRix
             return CompareToServerTime(out fr);
         }
 
-        [Obsolete("use NTPHelper.LocalVsNTPcheck instead")]
+        [Obsolete("use NTPTimeHelper.LocalVsNTPcheck instead")]
         public int CompareToServerTime(out FailReason fr)
         {
             int result = 0;
@@ -1341,11 +1341,11 @@ namespace TorvaRix
             // The firmware threshold is Tempod90sVersion (1.6) for a Tempod 90S and TempodVersion
             // (2.7) otherwise. The comparison is strict, so "27" (2.7) takes the older path and
             // "28" (2.8) takes the newer path with device notifications.
-            double TempodDeviceVersion2_7 = Device_Connected.DeviceID == (int)DeviceField.NoReuseDevice.Tempod_90S ? DeviceField.Tempod90sVersion : DeviceField.TempodVersion;
+            double TempodDeviceVersion = Device_Connected.DeviceID == (int)DeviceField.NoReuseDevice.Tempod_90S ? DeviceField.Tempod90sVersion : DeviceField.TempodVersion;
 
             string errCode = "55";
             double FwversionCompare = Device_Connected.FirmwareVersionCompare;
-            if (FwversionCompare > TempodDeviceVersion2_7)
+            if (FwversionCompare > TempodDeviceVersion)
             {
                 // On newer firmware the device must acknowledge the start of file configuration
                 // before the file is written. Otherwise the error is set and nothing is saved.
@@ -1362,14 +1362,14 @@ namespace TorvaRix
 
             // The file is written for both firmware paths. For older firmware, SaveCfgFileToDisk
             // checks timing itself by comparing the save time with the configured time.
-            SaveCfgFileToDisk(Device_Connected, byteReader, TempodDeviceVersion2_7, ref comResObject);
+            SaveCfgFileToDisk(Device_Connected, byteReader, TempodDeviceVersion, ref comResObject);
             if (comResObject.ErrorMes != null)
             {
 
             }
             else
             {
-                if (FwversionCompare > TempodDeviceVersion2_7)
+                if (FwversionCompare > TempodDeviceVersion)
                 {
                     FailReason fr = FailReason.None;
                     // Newer firmware is asked to confirm the file with code "55". TransferFail and
@@ -1418,7 +1418,7 @@ namespace TorvaRix
                 // not checked.
                 if (errCode == "56")
                 {
-                    if (FwversionCompare > TempodDeviceVersion2_7)
+                    if (FwversionCompare > TempodDeviceVersion)
                     {
                         FailReason fr = FailReason.None;
                         CfgFileConfigCheck(errCode, out fr);
@@ -1520,7 +1520,7 @@ namespace TorvaRix
         /// </summary>
         volatile bool isread = false;
 
-        public bool FactoryInit(IDevice ConnectDevice, string s, string d,string u)
+        public bool FactoryInit(IDevice ConnectDevice, string serialNumber, string model, string tripNo)
         {
             // Drops an earlier acknowledgement. Because the key was just removed, all eight row
             // writes below are always sent.
@@ -1539,17 +1539,17 @@ namespace TorvaRix
                         case 0:
                             // When the lower-cased ID contains "0x", its first two characters are
                             // removed, so "0x1234" becomes "1234".
-                            string ss = d.ToLower();
-                            if (ss.Contains("0x"))
-                                d = d.Substring(2);
-                            string str = d;
+                            string lowerModel = model.ToLower();
+                            if (lowerModel.Contains("0x"))
+                                model = model.Substring(2);
+                            string str = model;
                             // Row 0 is the device ID followed by the low byte of each
                             // serial-number character as two lowercase hex digits, padded with "F"
                             // to 32 characters. "1234" with "AB12" gives "1234" + "41423132" +
                             // twenty "F". Longer input is neither padded nor cut.
-                            for (int j = 0; j < s.Length; j++)
+                            for (int j = 0; j < serialNumber.Length; j++)
                             {
-                                str += ((byte)(s[j])).ToString("x2");
+                                str += ((byte)(serialNumber[j])).ToString("x2");
                             }
                             int leftNumber = 32 - str.Length;
                             for (int j = 0; j < leftNumber; j++)
@@ -1566,11 +1566,11 @@ namespace TorvaRix
                             FactoryInitWriteData(GetMsg(), i);
                             break;
                         case 3:
-                            // Row 3 encodes u the same way, without an ID prefix.
+                            // Row 3 encodes tripNo the same way, without an ID prefix.
                             str = string.Empty;
-                            for (int j = 0; j < u.Length; j++)
+                            for (int j = 0; j < tripNo.Length; j++)
                             {
-                                str += ((byte)(u[j])).ToString("x2");
+                                str += ((byte)(tripNo[j])).ToString("x2");
                             }
                             leftNumber = 32 - str.Length;
                             for (int j = 0; j < leftNumber; j++)
@@ -1602,9 +1602,9 @@ namespace TorvaRix
             SendDataAllData.Clear();
             ReceiveAllData.Clear();
             AllData.Clear();
-            // Success needs the re-read serial to equal s and the ID, as four hex digits, to equal
-            // d after the "0x" removal, in either case.
-            if (ConnectDevice.SerialNumber.Equals(s) && ConnectDevice.DeviceID.ToString("x4").Equals(d, StringComparison.OrdinalIgnoreCase))
+            // Success needs the re-read serial to equal serialNumber and the ID, as four hex
+            // digits, to equal model after the "0x" removal, in either case.
+            if (ConnectDevice.SerialNumber.Equals(serialNumber) && ConnectDevice.DeviceID.ToString("x4").Equals(model, StringComparison.OrdinalIgnoreCase))
             {
                 return true;
             }
